@@ -34,6 +34,7 @@ namespace TreeLoc {
             }
 
             using (ExcelPackage xPackage = new ExcelPackage(new FileInfo(xlsxFilePath))) {
+                xPackage.Compatibility.IsWorksheets1Based = true; // Worksheet positions count from 1, as below and in CreateHistogram
                 // First worksheet (default)
                 ExcelWorksheet sheet = xPackage.Workbook.Worksheets[1];
                 
