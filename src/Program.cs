@@ -9,10 +9,10 @@ namespace TreeLoc {
             string currentDir = Assembly.GetExecutingAssembly().Location; // *.exe file's directory
             string xlsxFilePath = Assembly.GetExecutingAssembly().Location; // *.exe file's directory
 
-            // The exe's path is cut after its last backslash, so args[0] is resolved against the
-            // executable's folder, not the working directory.
-            currentDir = currentDir.Remove(currentDir.LastIndexOf('\\') + 1) + args[0]; // Adding the input txt file's name
-            xlsxFilePath = xlsxFilePath.Remove(xlsxFilePath.LastIndexOf('\\') + 1) + args[1]; // Adding the output xlsx file's name
+            // The exe's path is cut after its last directory separator, so args[0] is resolved
+            // against the executable's folder, not the working directory.
+            currentDir = currentDir.Remove(currentDir.LastIndexOf(Path.DirectorySeparatorChar) + 1) + args[0]; // Adding the input txt file's name
+            xlsxFilePath = xlsxFilePath.Remove(xlsxFilePath.LastIndexOf(Path.DirectorySeparatorChar) + 1) + args[1]; // Adding the output xlsx file's name
 
             // Finding the input txt file
             if (!File.Exists(currentDir)) { // If doesn't exist
