@@ -41,13 +41,13 @@ namespace TreeLoc {
             double median = 0;
             heights.Sort();
 
-            // Heights are sorted in place, so the caller's list order changes. An empty list falls
-            // into the even branch and indexes -1, so at least one value is required.
+            // Heights are sorted in place, so the caller's list order changes. An empty list takes
+            // neither branch and gives 0.
             if (heights.Count % 2 != 0) { // Odd amount of values             
                 // Zero-based middle index; for 5 values (5 + 1) / 2 - 1 = 2.
                 median = heights[(heights.Count + 1) / 2 - 1];
             }
-            else { // Even amount of values
+            else if (heights.Count > 0) { // Even amount of values
                 // Lower of the two middle values; for 4 values i = 1 and the median is the mean of
                 // elements 1 and 2.
                 int i = (heights.Count / 2) - 1;
@@ -93,9 +93,9 @@ namespace TreeLoc {
         /// <returns>Distribution</returns>
         public static int[,] Histogram(List<double> heights) {
             // Bins have integer edges: min is truncated down and max rounded up so every height
-            // falls inside. An empty list makes Min throw, so at least one height is required.
-            int min = (int)Math.Truncate(heights.Min()); // Truncates the min height
-            int max = (int)Math.Ceiling(heights.Max()); // Ceiling applied to the max height
+            // falls inside. An empty list counts as a single 0, giving one empty cell at edge 0.
+            int min = (int)Math.Truncate(heights.DefaultIfEmpty().Min()); // Truncates the min height
+            int max = (int)Math.Ceiling(heights.DefaultIfEmpty().Max()); // Ceiling applied to the max height
             // Width is chosen so there are at most about 50 bins. Example: min 3, max 128 gives
             // 125 / 50 = 2.5, ceiling 3.
             int step = (int)Math.Ceiling((max - min) / 50.0); // Range width

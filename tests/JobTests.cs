@@ -55,6 +55,13 @@ namespace TreeLoc.Tests {
                 Assert.Equal(12.5, sheet.Cells[4, 8].Value);
                 Assert.Equal(new object[,] { { 1.0 }, { 1.0 }, { 1.0 } }, sheet.Cells[5, 8, 7, 8].Value);
             }
+            File.Delete(Path.Combine(programDir, "job2none.xlsx"));
+            Run("job2none.txt", "job2none.xlsx", "101 201 60 -1\n"); // No tree with a height
+            using (ExcelPackage xPackage = new ExcelPackage(new FileInfo(Path.Combine(programDir, "job2none.xlsx")))) {
+                Assert.Equal(0.0, xPackage.Workbook.Worksheets["Trees"].Cells[2, 8].Value);
+                Assert.Equal(0.0, xPackage.Workbook.Worksheets["Trees"].Cells[4, 8].Value);
+                Assert.Equal(new object[,] { { 0.0, 0.0 } }, xPackage.Workbook.Worksheets["Histogram"].Cells[1, 1, 1, 2].Value);
+            }
         }
 
         [Fact]
