@@ -21,11 +21,11 @@ namespace TreeLoc.Tests {
         }
 
         /// <summary>
-        /// Runs a survey of four trees, one with a negative height, into a new workbook
+        /// Runs a survey, by default of four trees with one negative height, into a new workbook
         /// </summary>
-        static ExcelPackage NewWorkbook(string name) {
+        static ExcelPackage NewWorkbook(string name, string survey = "100.5 200.25 50 12.5\n101 201 60 -1\n102 202 70 25\n103 203 40 8\n") {
             File.Delete(Path.Combine(programDir, name + ".xlsx"));
-            Run(name + ".txt", name + ".xlsx", "100.5 200.25 50 12.5\n101 201 60 -1\n102 202 70 25\n103 203 40 8\n");
+            Run(name + ".txt", name + ".xlsx", survey);
             return new ExcelPackage(new FileInfo(Path.Combine(programDir, name + ".xlsx")));
         }
 
@@ -55,9 +55,7 @@ namespace TreeLoc.Tests {
                 Assert.Equal(12.5, sheet.Cells[4, 8].Value);
                 Assert.Equal(new object[,] { { 1.0 }, { 1.0 }, { 1.0 } }, sheet.Cells[5, 8, 7, 8].Value);
             }
-            File.Delete(Path.Combine(programDir, "job2none.xlsx"));
-            Run("job2none.txt", "job2none.xlsx", "101 201 60 -1\n"); // No tree with a height
-            using (ExcelPackage xPackage = new ExcelPackage(new FileInfo(Path.Combine(programDir, "job2none.xlsx")))) {
+            using (ExcelPackage xPackage = NewWorkbook("job2none", "101 201 60 -1\n")) { // No tree with a height
                 Assert.Equal(0.0, xPackage.Workbook.Worksheets["Trees"].Cells[2, 8].Value);
                 Assert.Equal(0.0, xPackage.Workbook.Worksheets["Trees"].Cells[4, 8].Value);
                 Assert.Equal(new object[,] { { 0.0, 0.0 } }, xPackage.Workbook.Worksheets["Histogram"].Cells[1, 1, 1, 2].Value);
