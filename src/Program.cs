@@ -6,17 +6,17 @@ using System.Reflection;
 namespace TreeLoc {
     class Program {
         static void Main(string[] args) {
-            string currentDir = Assembly.GetExecutingAssembly().Location; // *.exe file's directory
+            string txtFilePath = Assembly.GetExecutingAssembly().Location; // *.exe file's directory
             string xlsxFilePath = Assembly.GetExecutingAssembly().Location; // *.exe file's directory
 
             // The exe's path is cut after its last directory separator, so args[0] is resolved
             // against the executable's folder, not the working directory.
-            currentDir = currentDir.Remove(currentDir.LastIndexOf(Path.DirectorySeparatorChar) + 1) + args[0]; // Adding the input txt file's name
+            txtFilePath = txtFilePath.Remove(txtFilePath.LastIndexOf(Path.DirectorySeparatorChar) + 1) + args[0]; // Adding the input txt file's name
             xlsxFilePath = xlsxFilePath.Remove(xlsxFilePath.LastIndexOf(Path.DirectorySeparatorChar) + 1) + args[1]; // Adding the output xlsx file's name
 
             // Finding the input txt file
-            if (!File.Exists(currentDir)) { // If doesn't exist
-                Console.WriteLine("File " + currentDir + " doesn't exist");
+            if (!File.Exists(txtFilePath)) { // If doesn't exist
+                Console.WriteLine("File " + txtFilePath + " doesn't exist");
                 Console.WriteLine("Press any key to exit");
                 Console.ReadKey();
                 Environment.Exit(-1);
@@ -24,7 +24,7 @@ namespace TreeLoc {
 
             // Opened before the workbook is touched, so a missing input exits without creating the
             // xlsx.
-            StreamReader file = new StreamReader(currentDir);
+            StreamReader file = new StreamReader(txtFilePath);
 
             // Excel file
             if (!File.Exists(xlsxFilePath)) {
@@ -81,7 +81,7 @@ namespace TreeLoc {
 
             // The input file is deleted only after the workbook is saved, so a failure earlier
             // leaves it in place.
-            File.Delete(currentDir);
+            File.Delete(txtFilePath);
         }
     }
 }
