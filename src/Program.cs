@@ -64,7 +64,7 @@ namespace TreeLoc {
 
                     // Negative heights are skipped and currentRow does not advance, keeping data
                     // rows contiguous.
-                    if (!(Convert.ToDouble(hStr) < 0)) { // Height is written unless the value is less than 0
+                    if (!(h < 0)) { // Height is written unless the value is less than 0
                         ExcelActions.CreateRecord(sheet, x, y, z, h, currentRow); // Creating a new row and inserting the values
                         currentRow++; // Next row to be written next time it's repeated
                     }
