@@ -220,7 +220,7 @@ namespace TreeLoc {
             sheet.Cells[4, 7].Value = "Median height";
             sheet.Cells[5, 7].Value = "H < 10";
             sheet.Cells[6, 7].Value = "10 < H < 20";
-            sheet.Cells[7, 7].Value = "20 < H"; ;
+            sheet.Cells[7, 7].Value = "20 < H";
 
             // Setting the width
             sheet.Column(7).Width = 15;
